@@ -328,7 +328,7 @@ namespace Tornelia.Questland.Battle.BattleSimulator
           {
             var asr = skillHeal.executeSkill(att, selectedFighter, true);
             long dmgD = -asr.hp_taken;
-            int newHpp = att.getHppForHp(att.getHP() + dmgD);
+            long newHpp = att.getHppForHp(att.getHP() + dmgD);
 
             if (newHpp > healEffThreshold)
               break;
