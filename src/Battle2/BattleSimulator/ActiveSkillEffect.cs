@@ -193,8 +193,8 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
 
         public static ActiveSkillResult ressurection(Fighter friend)
         {
-            // Revives by resetting the fighter with ressurect set to false.
-            friend.resetFighter(ressurect: false);
+            // Revives by resetting the fighter with hard set to false.
+            friend.resetFighter(hard: false);
             return new ActiveSkillResult(0, 0, 0, false, false, 0, true, 0);
         }
 
