@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Tornelia.Questland.Battle2.BattleSimulator
 {
@@ -54,7 +55,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
                 {
                     return 2;
                 }
-                foreach (Fighter f in this.allFighters())
+                foreach (Fighter f in this.team1.Concat(this.team2))
                 {
                     if (f.isAlive())
                     {
@@ -111,18 +112,6 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
             foreach (Fighter target in BattleTarget.getTargets(skl.getSkillTarget(), f, team, enemies, skl.worksOnAlive(), targetPos))
             {
                 target.take(f, skl);
-            }
-        }
-
-        private IEnumerable<Fighter> allFighters()
-        {
-            foreach (Fighter f in this.team1)
-            {
-                yield return f;
-            }
-            foreach (Fighter f in this.team2)
-            {
-                yield return f;
             }
         }
 
