@@ -138,8 +138,8 @@ namespace Tornelia.Questland.Battle.BattleSimulator
 
     /// <summary>
     /// A stored value above zero always wins; zero or less means the value is derived from the
-    /// fighter. Example: magic 200 and magic_multiplier 1.5 give 300. The forced effect lets leech
-    /// reuse the melee rule.
+    /// fighter. Example: magic 200 and magic_multiplier 1.5 give 300. A forced effect prices the
+    /// skill as that effect instead.
     /// </summary>
     public long getSkillValue(
       Fighter fighter,
@@ -196,9 +196,8 @@ namespace Tornelia.Questland.Battle.BattleSimulator
     }
 
     /// <summary>
-    /// With simulationOnly true, the hit and heal effects restore the random seed and change no HP.
-    /// Stun, revive and leech ignore the flag and always act. The skill value grows even in a
-    /// simulation.
+    /// With simulationOnly true, no effect but revive changes a fighter or the random sequence, and
+    /// the skill value doesn't grow. Revive ignores the flag and always acts.
     /// </summary>
     public ActiveSkillResult executeSkill(Fighter srcFighter,
                                            Fighter dstFighter,
@@ -233,7 +232,7 @@ namespace Tornelia.Questland.Battle.BattleSimulator
             case ActiveSkillEffect.Enum.stun:
                 // For stun and leech, value is the turn count or the heal percent rather than
                 // damage, and the cast to int truncates it.
-                asr = ActiveSkillEffect.stun(dstFighter, (int)value);
+                asr = ActiveSkillEffect.stun(dstFighter, (int)value, simulationOnly);
                 break;
 
             case ActiveSkillEffect.Enum.ressurection:
@@ -243,16 +242,18 @@ namespace Tornelia.Questland.Battle.BattleSimulator
             case ActiveSkillEffect.Enum.leach_heal_per:
                 asr = ActiveSkillEffect.leach_heal_per(
                     srcFighter, dstFighter,
-                    getSkillValue(srcFighter, ActiveSkillEffect.Enum.melee_hit),
-                    (int)value);
+                    srcFighter.getDamage(),
+                    (int)value,
+                    simulationOnly);
                 break;
 
             default:
                 throw new ArgumentOutOfRangeException();
         }
 
-        // Growth is applied after the effect, so the first use gets the base value.
-        value += value_growth;
+        // Growth is applied after a real use of the effect, so the first use gets the base value.
+        if (!simulationOnly)
+          value += value_growth;
         return asr;
     }
   }
@@ -469,9 +470,10 @@ namespace Tornelia.Questland.Battle.BattleSimulator
       return new ActiveSkillResult(0, 0, -value1, false, false, 0, false, 0);
     }
 
-    public static ActiveSkillResult stun(Fighter defender, int value)
+    public static ActiveSkillResult stun(Fighter defender, int value, bool simulationOnly = false)
     {
-      defender.prolongWait(value);
+      if (!simulationOnly)
+        defender.prolongWait(value);
       return new ActiveSkillResult(0, 0, 0, false, false, value, false, 0);
     }
 
@@ -484,13 +486,14 @@ namespace Tornelia.Questland.Battle.BattleSimulator
     public static ActiveSkillResult leach_heal_per(Fighter attacker,
                                                     Fighter defeder,
                                                     long damage,
-                                                    int perHeal)
+                                                    int perHeal,
+                                                    bool simulationOnly = false)
     {
-      // The melee hit always applies for real here, so this effect cannot be simulated.
-      ActiveSkillResult asr = melee_hit(attacker, defeder, damage);
+      ActiveSkillResult asr = melee_hit(attacker, defeder, damage, simulationOnly);
       // Example: 80 HP taken at 25% heals the attacker 20.
       long leachHeal = GMath.Round(asr.hp_taken * perHeal / 100.0);
-      attacker.addHP(leachHeal);
+      if (!simulationOnly)
+        attacker.addHP(leachHeal);
       asr.leach_heal = leachHeal;
 
       return asr;

@@ -58,7 +58,7 @@ namespace Tornelia.Questland.Battle.BattleSimulator
           hp2 -= hitHp1;
         }
 
-        if (hp2 < 0) return i;
+        if (hp2 <= 0) return i;
 
         if (skill2 != null && enemy.willSkillBeReadyIn(skill2, i - 1))
         {

@@ -52,7 +52,7 @@ namespace Tornelia.Questland.Battle.BattleSimulator
             ActiveSkill.parse((List<object>)json["askills"]),
             PassiveSkill.parse((List<object>)json["pskills"]),
             int.Parse(json["lives"].ToString()), //lives
-            MinionModifier.none,
+            json.ContainsKey("ifa") && Enum.TryParse(json["ifa"].ToString(), out MinionModifier ifa) ? ifa : MinionModifier.none,
             int.Parse(json["ifa_param"].ToString()),
             damageArray,
             ticketMultiplier
@@ -511,9 +511,8 @@ namespace Tornelia.Questland.Battle.BattleSimulator
             long bossDamage = 0;
             if (this.getAI() == FighterAI.mob_campaign_boss && this.bossDamageArray != null)
             {
-                // This divides by the interval with no guard, unlike the Max(1, ...) used for blvl
-                // in toShortDataArray.
-                int turnsCntInterval = this.battle.getTurnsDamageIncrementInterval();
+                // An interval of 0 counts as 1, as for blvl in toShortDataArray.
+                int turnsCntInterval = Math.Max(1, this.battle.getTurnsDamageIncrementInterval());
                 int lastTurnsInterval = 0;
                 // intervalEnd is the end of the current increment interval: with interval 5 and
                 // turnsCnt 7 it is (7/5)*5+5 = 10.
