@@ -27,13 +27,13 @@ namespace Battle2Tests
         [Fact]
         public void ParseFighter_ReadsJsonAndThrowsOnAMissingKey()
         {
-            var json = Of("""{"hp":900,"damage":120,"ai":"player_campaign","ticket_multiplier":2}""",
+            var json = Of("""{"hp":900,"damage":120,"ai":"player_campaign","ticket_multiplier":1.5}""",
                 Skill(7, "enemy", "magic_hit", 300), Passive("damage_per", "persistent", 10));
             var f = Fighter.parseFighter(json);
             Join([f], [F()]);
             Assert.Equal(900, f.getHP());
             Assert.Equal(132, f.getDamage());
-            Assert.Equal(2, f.getTicketMultiplier());
+            Assert.Equal(1.5, f.getTicketMultiplier());
             Assert.True(f.isPlayer());
             Assert.Equal(300, f.getSkillById(7).getSkillValue(f));
             json.Remove("hp");
@@ -190,8 +190,8 @@ namespace Battle2Tests
             Assert.Equal(3, b.getWait());
             a.take(b);
             b.take(a, a.getSkillById(3));
-            Assert.Equal(950, b.getHP());
-            Assert.Equal(425, a.getHP());
+            Assert.Equal(900, b.getHP());
+            Assert.Equal(450, a.getHP());
             ally.take(b);
             Assert.True(ally.isDead());
             ally.take(a, a.getSkillById(4));
@@ -199,7 +199,7 @@ namespace Battle2Tests
             string log = battle.getClientLog();
             Assert.Contains("\"+heal=400\"", log);
             Assert.Contains("\"-stun=2\"", log);
-            Assert.Contains("\"+leach=25\"", log);
+            Assert.Contains("\"+leach=50\"", log);
             Assert.Contains("\"-undead\"", log);
         }
 
@@ -241,7 +241,7 @@ namespace Battle2Tests
         {
             var boss = Minioned(1, MinionModifier.immune, 0);
             var minion = F("""{"id":2,"pos":2,"hp":40}""");
-            var mage = Minioned(3, MinionModifier.fireball_melee, 40);
+            var mage = F("""{"pos":3,"ifa":"fireball_melee","ifa_param":40}""");
             var healer = Minioned(1, MinionModifier.heal_by, 50);
             var battle = Join([boss, minion], [mage, healer]);
             boss.take(mage);
@@ -379,6 +379,14 @@ namespace Battle2Tests
             Assert.Equal((7, 2), (skill, pos));
             for (int i = 0; i < 20; i++)
                 Assert.Equal(twin.crossRandchancePercent(50), battle.crossRandchancePercent(50));
+            // The look-ahead hits, stuns and grows nothing.
+            var leech = F("""{"ai":"player_attacker"}""", Skill(7, "enemy", "leach_heal_per", 50).Replace("\"grow\":0", "\"grow\":5"));
+            var stunner = F(askills: Skill(8, "enemy", "stun", 2));
+            Join([leech], [stunner]);
+            AiHelpers.getSurviveTurns(leech, stunner, 3, out _, out _);
+            Assert.Equal(1000, stunner.getHP());
+            Assert.Equal(1, leech.getWait());
+            Assert.Equal(50, leech.getSkillById(7).getSkillValue(leech));
         }
 
         [Fact]
@@ -446,6 +454,9 @@ namespace Battle2Tests
             for (int i = 0; i < 7; i++)
                 boss.decreaseWaits();
             Assert.Equal(165, boss.getDamage());
+            var early = F("""{"ai":"mob_boss","dmg_array":{"5":10}}""");
+            new BattleSimulator([F()], [early], 1, 0);
+            Assert.Equal(110, early.getDamage());
         }
     }
 }

@@ -118,8 +118,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
         /// <summary>
         /// A value of zero or below means "derive from the fighter". Melee uses the fighter's
         /// damage; magic and heal use the fighter's magic times magic_multiplier.
-        /// forcedActiveSkillEffect lets a caller price a skill as another effect, as the leech
-        /// skill does with melee.
+        /// forcedActiveSkillEffect lets a caller price a skill as another effect.
         /// </summary>
         public long getSkillValue(Fighter fighter, ActiveSkillEffect.Enum forcedActiveSkillEffect = ActiveSkillEffect.Enum.none)
         {
@@ -174,8 +173,8 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
         }
 
         /// <summary>
-        /// Applies the effect and then grows value. The growth also happens on a simulation-only
-        /// call, so AI probing can change later results.
+        /// Applies the effect and then grows value. A simulation-only call changes no fighter and
+        /// doesn't grow value, except that revive always acts.
         /// </summary>
         public ActiveSkillResult executeSkill(Fighter srcFighter, Fighter dstFighter, bool simulationOnly = false)
         {
@@ -194,23 +193,25 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
                 case ActiveSkillEffect.Enum.stun:
                     // For stun, value is the number of turns the target's wait is extended, not a
                     // damage amount.
-                    result = ActiveSkillEffect.stun(dstFighter, (int)value);
+                    result = ActiveSkillEffect.stun(dstFighter, (int)value, simulationOnly);
                     break;
                 case ActiveSkillEffect.Enum.ressurection:
                     result = ActiveSkillEffect.ressurection(dstFighter);
                     break;
                 case ActiveSkillEffect.Enum.leach_heal_per:
                     result = ActiveSkillEffect.leach_heal_per(srcFighter, dstFighter, 
-                        getSkillValue(srcFighter, ActiveSkillEffect.Enum.melee_hit),
-                        (int)value);
+                        srcFighter.getDamage(),
+                        (int)value, simulationOnly);
                     break;
                 default:
                     // Effects parsed as none are rejected here, although getSkillValue handles
                     // none.
                     throw new ArgumentOutOfRangeException();
              }
-            // Runs after every effect, including stun, where the stun length grows each time.
-            value += value_growth;
+            // Runs after every real use of an effect, including stun, where the stun length grows
+            // each time.
+            if (!simulationOnly)
+                value += value_growth;
             return result;
  
         }

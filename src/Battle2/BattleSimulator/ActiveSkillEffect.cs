@@ -183,11 +183,12 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
         }
 
         /// <summary>
-        /// Stun has no simulation mode and always changes the target.
+        /// A simulated stun leaves the target as it is.
         /// </summary>
-        public static ActiveSkillResult stun(Fighter defender, int value)
+        public static ActiveSkillResult stun(Fighter defender, int value, bool simulationOnly = false)
         {
-            defender.prolongWait(value);
+            if (!simulationOnly)
+                defender.prolongWait(value);
             return new ActiveSkillResult(0, 0, 0, false, false, value, false, 0);
         }
 
@@ -199,15 +200,16 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
         }
 
         /// <summary>
-        /// Always a real hit, with no simulation mode. The heal is the given percent of HP actually
-        /// taken, so a dodge heals nothing.
+        /// The heal is the given percent of HP actually taken, so a dodge heals nothing. A simulated
+        /// hit changes neither fighter.
         /// </summary>
-        public static ActiveSkillResult leach_heal_per(Fighter attacker, Fighter defeder, long damage, int perHeal)
+        public static ActiveSkillResult leach_heal_per(Fighter attacker, Fighter defeder, long damage, int perHeal, bool simulationOnly = false)
         {
-            ActiveSkillResult hitResult = melee_hit(attacker, defeder, damage);
+            ActiveSkillResult hitResult = melee_hit(attacker, defeder, damage, simulationOnly);
             // Example: 61 taken at 30 percent heals round(18.3), which is 18.
             long leachHeal = GMath.Round(hitResult.hp_taken * perHeal / 100.0);
-            attacker.addHP(leachHeal);
+            if (!simulationOnly)
+                attacker.addHP(leachHeal);
             hitResult.leach_heal = leachHeal;
             return hitResult;
         }

@@ -24,8 +24,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
             ActiveSkill enDmgSkl = enemy.getAnyDamageSkill(true);
             
             long myHp = me.getHP();
-            // Each damage skill is probed once and then assumed to fire at most once. executeSkill
-            // still grows the skill value here.
+            // Each damage skill is probed once and then assumed to fire at most once.
             long myDmgSkl_takeEn = myDmgSkl != null ? myDmgSkl.executeSkill(me, enemy, simulationOnly: true).hp_taken : 0;
             long myAtt_takeEn = ActiveSkillEffect.melee_hit(me, enemy, me.getDamage(), true).hp_taken;
 
@@ -44,7 +43,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
                     myDmgSkl = null;
                 } else
                     enHp -= myAtt_takeEn;
-                if (enHp < 0)
+                if (enHp <= 0)
                     return steps; //enemy kill
 
                 //enemy attacks me

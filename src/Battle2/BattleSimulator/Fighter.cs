@@ -341,8 +341,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
             double ticketMultiplier = 0;
             if (json.ContainsKey("ticket_multiplier"))
             {
-                // Parsed as an int, so a fractional value in the JSON throws FormatException.
-                ticketMultiplier = int.Parse( json["ticket_multiplier"].ToString() );
+                ticketMultiplier = double.Parse( json["ticket_multiplier"].ToString() );
             }
 
 			return new Fighter ( int.Parse ( json ["id"].ToString () ),
@@ -361,7 +360,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
 			                     ActiveSkill.parse ( ( List<object> )json ["askills"] ),
 			                     PassiveSkill.parse ( ( List<object> )json["pskills"] ),
 			                     int.Parse ( json ["lives"].ToString () ),
-			                     MinionModifier.none,
+			                     json.ContainsKey ( "ifa" ) && Enum.TryParse ( json ["ifa"].ToString (), out MinionModifier ifa ) ? ifa : MinionModifier.none,
 			                     int.Parse ( json ["ifa_param"].ToString() ),
 				                 bossDamageArray,
                                  ticketMultiplier
@@ -554,8 +553,8 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
 
 			if (ai == FighterAI.mob_boss && bossDamageArray != null)
 			{
-				// The interval must be non-zero here; zero throws DivideByZeroException.
-				int incrementInterval = battle.getTurnsDamageIncrementInterval();
+				// An interval of 0 counts as 1, as for blvl in toShortDataArray.
+				int incrementInterval = Math.Max(1, battle.getTurnsDamageIncrementInterval());
 				int incrementStep = 0;
 				// Rounds turnsCnt up to the end of the current interval. With interval 5 and
 				// turnsCnt 7 this gives 10.
