@@ -383,7 +383,7 @@ namespace BattleTests
             for (int i = 0; i < 20; i++)
                 Assert.Equal(twin.crossRandchancePercent(50), battle.crossRandchancePercent(50));
             // The look-ahead hits, stuns and grows nothing.
-            var leech = F("""{"ai":"player_attacker"}""", Skill(7, "enemy", "leach_heal_per", 50).Replace("\"grow\":0", "\"grow\":5"));
+            var leech = F("""{"ai":"player_attacker"}""", Skill(7, "enemy", "leach_heal_per", 50, grow: 5));
             var stunner = F(askills: Skill(8, "enemy", "stun", 2));
             Join([leech], [stunner]);
             AiHelpers.getSurviveTurns(leech, stunner, 3, out _, out _);

@@ -21,8 +21,8 @@ namespace BattleTests
             return fighter;
         }
 
-        public static string Skill(int id, string dst, string eff, int val, int ap = 0, int cd0 = 0) =>
-            $$"""{"id":{{id}},"cd":{{cd0}},"cd0":{{cd0}},"ap":{{ap}},"dst":"{{dst}}","eff":"{{eff}}","mmul":1,"val":{{val}},"grow":0,"on_dead":0,"disabled":0}""";
+        public static string Skill(int id, string dst, string eff, int val, int ap = 0, int cd0 = 0, int grow = 0) =>
+            $$"""{"id":{{id}},"cd":{{cd0}},"cd0":{{cd0}},"ap":{{ap}},"dst":"{{dst}}","eff":"{{eff}}","mmul":1,"val":{{val}},"grow":{{grow}},"on_dead":0,"disabled":0}""";
 
         public static string Passive(string eff, string trig, int val, int dur = 1, int param = 0) =>
             $$"""{"id":0,"eff":"{{eff}}","trig":"{{trig}}","trig_param":{{param}},"val":{{val}},"dur":{{dur}},"chance":100}""";
