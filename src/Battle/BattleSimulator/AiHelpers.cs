@@ -31,18 +31,18 @@ namespace Tornelia.Questland.Battle.BattleSimulator
       ActiveSkill skill2 = enemy.getAnyDamageSkill(true);
 
       long hp1 = me.getHP();
-      long hpHit1 =
+      long skillHit1 =
         skill1 != null
           ? skill1.executeSkill(me, enemy, true).hp_taken
           : 0;
-      long hitHp1 = ActiveSkillEffect.melee_hit(me, enemy, me.getDamage(), true).hp_taken;
+      long meleeHit1 = ActiveSkillEffect.melee_hit(me, enemy, me.getDamage(), true).hp_taken;
 
       long hp2 = enemy.getHP();
-      long hpHit2 =
+      long skillHit2 =
         skill2 != null
           ? skill2.executeSkill(enemy, me, true).hp_taken
           : 0;
-      long hitHp2 = ActiveSkillEffect.melee_hit(enemy, me, enemy.getDamage(), true).hp_taken;
+      long meleeHit2 = ActiveSkillEffect.melee_hit(enemy, me, enemy.getDamage(), true).hp_taken;
 
       // Never more than 3 rounds are simulated, whatever is asked.
       inRounds = Math.Min(3, inRounds);
@@ -50,24 +50,24 @@ namespace Tornelia.Questland.Battle.BattleSimulator
       {
         if (skill1 != null && me.willSkillBeReadyIn(skill1, i - 1))
         {
-          hp2 -= hpHit1;
+          hp2 -= skillHit1;
           skill1 = null;
         }
         else
         {
-          hp2 -= hitHp1;
+          hp2 -= meleeHit1;
         }
 
         if (hp2 <= 0) return i;
 
         if (skill2 != null && enemy.willSkillBeReadyIn(skill2, i - 1))
         {
-          hp1 -= hpHit2;
+          hp1 -= skillHit2;
           skill2 = null;
         }
         else
         {
-          hp1 -= hitHp2;
+          hp1 -= meleeHit2;
         }
 
         if (hp1 <= 0) return -i;
@@ -90,14 +90,14 @@ namespace Tornelia.Questland.Battle.BattleSimulator
                                                  Fighter enemy)
     {
       ActiveSkillResult asr = skl.executeSkill(me, enemy, true);
-      ActiveSkillResult asrMagic =
+      ActiveSkillResult asrMelee =
         ActiveSkillEffect.melee_hit(me, enemy, me.getDamage(), true);
 
       // The ratio only counts when magic also beats melee outright; Math.Max guards against
       // dividing by zero. Example: with byPercent 15, magic 120 against melee 100 gives 1.2, which
       // passes.
-      return asr.hp_taken > asrMagic.hp_taken &&
-             asr.hp_taken / (double)Math.Max(1, asrMagic.hp_taken) >
+      return asr.hp_taken > asrMelee.hp_taken &&
+             asr.hp_taken / (double)Math.Max(1, asrMelee.hp_taken) >
              1 + byPercent / 100.0;
     }
   }

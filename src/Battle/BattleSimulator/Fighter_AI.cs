@@ -42,12 +42,12 @@ namespace Tornelia.Questland.Battle.BattleSimulator
     /// checked in order and the first match returns.
     /// </summary>
     public static void getTarget(Fighter att,
-                                 List<Fighter> defenders1,
+                                 List<Fighter> allDefenders,
                                  out int outSkillID,
                                  out int outTargetPos)
     {
       List<Fighter> defenders = new List<Fighter>();
-      foreach (var d in defenders1)
+      foreach (var d in allDefenders)
         if (d.isAlive())
           defenders.Add(d);
 
@@ -60,7 +60,7 @@ namespace Tornelia.Questland.Battle.BattleSimulator
         return;
       }
 
-      Fighter selectedBossMinon = null;
+      Fighter target = null;
 
       if (att.getHpp() <= 10)
       {
@@ -115,19 +115,19 @@ namespace Tornelia.Questland.Battle.BattleSimulator
         {
           if (def.isAlive() && def.isFullDefence(att))
           {
-            selectedBossMinon = selectedFullDefence = def;
+            target = selectedFullDefence = def;
             break;
           }
         }
 
         // A fighter whose getWait0 is 1 is preferred next.
-        if (selectedBossMinon == null)
+        if (target == null)
         {
           foreach (Fighter def in defenders)
           {
             if (def.getWait0() == 1)
             {
-              selectedBossMinon = def;
+              target = def;
               break;
             }
           }
@@ -137,7 +137,7 @@ namespace Tornelia.Questland.Battle.BattleSimulator
           bool bossExists = false;
 
           // If a wave boss is alive, the lowest-HP non-boss is picked first.
-          if (selectedBossMinon == null)
+          if (target == null)
           {
             bool hasBoss = false;
             Fighter lowestHp = null;
@@ -159,47 +159,47 @@ namespace Tornelia.Questland.Battle.BattleSimulator
             }
 
             if (hasBoss && lowestHp != null)
-              selectedBossMinon = lowestHp;
+              target = lowestHp;
           }
 
-          if (selectedBossMinon == null)
+          if (target == null)
           {
             foreach (Fighter def in defenders)
             {
-              selectedBossMinon = def;
+              target = def;
               break;
             }
           }
 
           // Without a boss and with under 12 AP, the skill is saved unless AP is at least 8 and
           // the target is untouched.
-          if(selectedBossMinon != null && !bossExists && att.getAP()<12)
+          if(target != null && !bossExists && att.getAP()<12)
           {
-            if (att.getAP() < 8 || selectedBossMinon.getHpp() < 100)
+            if (att.getAP() < 8 || target.getHpp() < 100)
             {
-              selectedBossMinon = null;
+              target = null;
             }
           }
 
-          if (selectedBossMinon != null && !selectedBossMinon.isFullDefence(att))
+          if (target != null && !target.isFullDefence(att))
           {
             // The skill is not spent on a nearly dead target: below 20% with a boss present, below
             // 50% otherwise.
-            if (selectedBossMinon.getHpp() < (bossExists ? 20 : 50))
+            if (target.getHpp() < (bossExists ? 20 : 50))
             {
-              selectedBossMinon = null;
+              target = null;
             }
           }
 
           // A full-defence target still gets the skill even if the checks above dropped it.
-          if (selectedBossMinon == null && selectedFullDefence != null)
-            selectedBossMinon = selectedFullDefence;
+          if (target == null && selectedFullDefence != null)
+            target = selectedFullDefence;
 
 
-          if (selectedBossMinon != null)
+          if (target != null)
           {
             outSkillID = skill.getID();
-            outTargetPos = selectedBossMinon.getPosition();
+            outTargetPos = target.getPosition();
             return;
           }
         }
@@ -221,39 +221,39 @@ namespace Tornelia.Questland.Battle.BattleSimulator
         if (def.getWait0() == 1 &&
             !def.isFullDefence(att))
         {
-          selectedBossMinon = def;
+          target = def;
           break;
         }
       }
 
       // A plain attack goes to the lowest-HP fighter without full defence, or to the last one if
       // all have it.
-      if (selectedBossMinon == null)
+      if (target == null)
         foreach (Fighter def in defenders)
         {
-          if (selectedBossMinon == null &&
+          if (target == null &&
               !def.isFullDefence(att))
           {
-            selectedBossMinon = def;
+            target = def;
           }
-          else if (selectedBossMinon != null &&
-                   def.getHP() < selectedBossMinon.getHP() &&
+          else if (target != null &&
+                   def.getHP() < target.getHP() &&
                    !def.isFullDefence(att))
           {
-            selectedBossMinon = def;
+            target = def;
           }
         }
 
-      if (selectedBossMinon == null)
+      if (target == null)
         foreach (Fighter def in defenders)
         {
-          selectedBossMinon = def;
+          target = def;
         }
 
-      if (selectedBossMinon != null)
+      if (target != null)
       {
         outSkillID = 0;
-        outTargetPos = selectedBossMinon.getPosition();
+        outTargetPos = target.getPosition();
         return;
       }
       
@@ -265,11 +265,11 @@ namespace Tornelia.Questland.Battle.BattleSimulator
   public class PvpAI
   {
     public static void getTarget(Fighter att,
-                                 List<Fighter> defenders1,
+                                 List<Fighter> defenders,
                                  out int outSkillID,
                                  out int outTargetPos)
     {
-      getTargetAIver2(att, defenders1, out outSkillID, out outTargetPos);
+      getTargetAIver2(att, defenders, out outSkillID, out outTargetPos);
     }
 
 
@@ -302,12 +302,12 @@ namespace Tornelia.Questland.Battle.BattleSimulator
         ActiveSkill skillHeal = att.getAnyHealSkill();
         while (skillHeal != null)
         {
-          int surviveT, ktone;
-          AiHelpers.getSurviveTurns(att, selectedFighter, 3, out surviveT, out ktone);
+          int surviveT, toKillEnemy;
+          AiHelpers.getSurviveTurns(att, selectedFighter, 3, out surviveT, out toKillEnemy);
 
           // The heal is skipped when the enemy can be killed within 3 turns or a revive is still
           // unused.
-          if (ktone <= 3 || att.getUnusedReviveHpp() > 0)
+          if (toKillEnemy <= 3 || att.getUnusedReviveHpp() > 0)
             break;
 
           if (surviveT < 2)
