@@ -8,11 +8,11 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
     /// </summary>
     public class PlayerMobsWaveAI
     {
-        public static void getTarget(Fighter att, List<Fighter> defenders1, out int outSkillID, out int outTargetPos)
+        public static void getTarget(Fighter att, List<Fighter> allDefenders, out int outSkillID, out int outTargetPos)
         {
 
             List<Fighter> defenders = new List<Fighter>();
-            foreach (Fighter def in defenders1)
+            foreach (Fighter def in allDefenders)
             {
                 if (def.isAlive())
                     defenders.Add(def);
@@ -83,16 +83,16 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
 
             if (skl != null)
             {
-                bool targetIsBoss = false;
-                Fighter leadingDamager = null;
+                bool bossExists = false;
+                Fighter selectedFullDefence = null;
 
                 // An enemy with full defence against the attacker is preferred and is also kept as
-                // the fallback target, leadingDamager.
+                // the fallback target, selectedFullDefence.
                 foreach (Fighter def in defenders)
                 {
                     if (def.isAlive() && def.isFullDefence(att))
                     {
-                        target = leadingDamager = def;
+                        target = selectedFullDefence = def;
                         break;
                     }
                 }
@@ -105,31 +105,31 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
                         }
                 if (target == null)
                 {
-                    bool foundWave3Boss = false;
-                    Fighter wave3BossWithMaxHp = null;
+                    bool hasBoss = false;
+                    Fighter lowestHp = null;
                     foreach (Fighter def in defenders)
                     {
                         if (def.isWaveBoss())
                         {
-                            foundWave3Boss = true;
-                            targetIsBoss = true;
+                            hasBoss = true;
+                            bossExists = true;
                             continue;
                         }
-                        if (wave3BossWithMaxHp == null)
+                        if (lowestHp == null)
                         {
-                            wave3BossWithMaxHp = def;
+                            lowestHp = def;
                             continue;
                         }
-                        // Despite the name, this keeps the non-boss with the lowest HP, and only
-                        // while a wave boss is alive.
-                        if (def.getHP() < wave3BossWithMaxHp.getHP())
+                        // This keeps the non-boss with the lowest HP, taken only while a wave boss
+                        // is alive.
+                        if (def.getHP() < lowestHp.getHP())
                         {
-                            wave3BossWithMaxHp = def;
+                            lowestHp = def;
                             continue;
                         }
                     }
-                    if (foundWave3Boss && wave3BossWithMaxHp != null)
-                        target = wave3BossWithMaxHp;
+                    if (hasBoss && lowestHp != null)
+                        target = lowestHp;
                 }
                 if (target == null)
                     foreach (Fighter def in defenders)
@@ -138,9 +138,9 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
                         break;
                     }
 
-                // Below 12 AP a non-boss is only worth the skill with at least 8 AP and an
-                // untouched target.
-                if (target != null && !targetIsBoss && att.getAP() < 12)
+                // Without a wave boss, below 12 AP the skill is only worth it with at least 8 AP
+                // and an untouched target.
+                if (target != null && !bossExists && att.getAP() < 12)
                 {
                     if (att.getAP() < 8 || target.getHpp() < 100)
                         target = null;
@@ -148,15 +148,15 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
 
                 if (target != null && !target.isFullDefence(att))
                 {
-                    // The skill is not spent on a weakened target: below 20 percent for a boss, 50
-                    // percent for others.
-                    if (target.getHpp() < (targetIsBoss ? 20 : 50))
+                    // The skill is not spent on a weakened target: below 20 percent while a boss is
+                    // alive, 50 percent otherwise.
+                    if (target.getHpp() < (bossExists ? 20 : 50))
                         target = null;
                 }
 
-                if (target == null && leadingDamager != null)
+                if (target == null && selectedFullDefence != null)
                 {
-                    target = leadingDamager;
+                    target = selectedFullDefence;
                 }
                 if (target != null)
                 {

@@ -4,9 +4,9 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
 {
     public class PvpAI
     {
-        public static void getTarget(Fighter att, List<Fighter> defenders1, out int outSkillID, out int outTargetPos)
+        public static void getTarget(Fighter att, List<Fighter> defenders, out int outSkillID, out int outTargetPos)
         {
-            getTargetAIver2(att, defenders1, out outSkillID, out outTargetPos);
+            getTargetAIver2(att, defenders, out outSkillID, out outTargetPos);
         }
 
         /// <summary>
@@ -39,31 +39,31 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
                 ActiveSkill healSkill = att.getAnyHealSkill();
                 while (healSkill != null)
                 {
-                    int healSKillSurviveRounds, toKillHim;
-                    AiHelpers.getSurviveTurns(att, target, 3, out healSKillSurviveRounds, out toKillHim);
+                    int healSkillSurviveRounds, toKillHim;
+                    AiHelpers.getSurviveTurns(att, target, 3, out healSkillSurviveRounds, out toKillHim);
                     // Skips healing when the enemy dies within three steps or an unused revive is
                     // still available.
                     if (toKillHim <= 3 || att.getUnusedReviveHpp() > 0)
                         break;
                     
-                    if (healSKillSurviveRounds < 2)
+                    if (healSkillSurviveRounds < 2)
                     {
                         outSkillID = healSkill.getID();
                         outTargetPos = 0;
                         return;
                     }
                     //магия есть и есть запас в 2 раунда
-                    if (att.isMagicDebuf() && healSKillSurviveRounds >= 2)
+                    if (att.isMagicDebuf() && healSkillSurviveRounds >= 2)
                         break;
                     
                     int passiveThreshold = att.getThresholdIfHpBelowPerEffect(5);
-                    if (passiveThreshold > 0 && healSKillSurviveRounds >= 3)
+                    if (passiveThreshold > 0 && healSkillSurviveRounds >= 3)
                     {
                         // The heal result is negative, so it is negated into a positive amount.
-                        long healAmountPercent =  - healSkill.executeSkill(att, target, simulationOnly: true).hp_taken;
+                        long healAmount =  - healSkill.executeSkill(att, target, simulationOnly: true).hp_taken;
                         // Skips the heal when it would lift HP above the passive's threshold and
                         // so lose that passive.
-                        if (att.getHppForHp(att.getHP() + healAmountPercent) > passiveThreshold)
+                        if (att.getHppForHp(att.getHP() + healAmount) > passiveThreshold)
                             break;
                     }
                     outSkillID = healSkill.getID();
