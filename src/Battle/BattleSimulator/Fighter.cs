@@ -204,7 +204,7 @@ namespace Tornelia.Questland.Battle.BattleSimulator
                 {
                     // The boss level starts at 1 and rises by one per full interval of turns; with
                     // interval 5, turn 12 gives level 3.
-                    build.Append("\"blvl\":" + (int)(1 + turnsCnt / Math.Max(1, this.battle.getTurnsDamageIncrementInterval())) + ",");
+                    build.Append("\"blvl\":" + (1 + turnsCnt / Math.Max(1, this.battle.getTurnsDamageIncrementInterval())) + ",");
                 }
             }
 
@@ -457,7 +457,7 @@ namespace Tornelia.Questland.Battle.BattleSimulator
             {
                 if (pskl.getTrigger() == PassiveSkillTrigger.hp_below_n_per)
                 {
-                    int trig_amount = pskl.getTriggerParam(); ;
+                    int trig_amount = pskl.getTriggerParam();
                     if (inner_hpp >= trig_amount && out_hpp < trig_amount)
                     {
                         tryEnablePassiveSkills(this, null, PassiveSkillTrigger.hp_below_n_per, 0, trig_amount);
@@ -492,7 +492,7 @@ namespace Tornelia.Questland.Battle.BattleSimulator
         {
             // Rounding up means any living fighter with hp above zero reports at least 1 percent;
             // 1 hp of 1000 gives 1.
-            return GMath.Ceil((double)this.hp / (double)this.hp0 * 100);
+            return GMath.Ceil((double)this.hp / this.hp0 * 100);
         }
         public long getHP()
         {
@@ -525,14 +525,14 @@ namespace Tornelia.Questland.Battle.BattleSimulator
                 {
                     int turns = dr.Key;
                     long dmg = dr.Value;
-                    bossDamage += ((Math.Min(intervalEnd, (int)turns) - lastTurnsInterval) * dmg);
+                    bossDamage += ((Math.Min(intervalEnd, turns) - lastTurnsInterval) * dmg);
                     if (intervalEnd < turns)
                     {
                         break;
                     }
                     else
                     {
-                        lastTurnsInterval = (int)turns;
+                        lastTurnsInterval = turns;
                     }
                 }
             }
@@ -656,7 +656,7 @@ namespace Tornelia.Questland.Battle.BattleSimulator
 
         public long getHppForHp(long hp)
         {
-            return GMath.Ceil((double)hp / (double)this.hp0 * 100);
+            return GMath.Ceil((double)hp / this.hp0 * 100);
         }
         /******** HELPERS *********/
 
@@ -717,7 +717,7 @@ namespace Tornelia.Questland.Battle.BattleSimulator
                 }
             }
         }
-        private void putBuff(PassiveSkill pskl, int compenstateDuration = 0)
+        private void putBuff(PassiveSkill pskl, int compensateDuration = 0)
         {
             // Revive is handled when the fighter dies in take, not as a buff.
             if (pskl.getEffect() == PassiveSkillEffect.revive_once_with_hp_per)
@@ -746,7 +746,7 @@ namespace Tornelia.Questland.Battle.BattleSimulator
             (
                 pskl.getId(),
                 pskl.getEffect(),
-                isPersistent ? 1000000 : new_duration + compenstateDuration,
+                isPersistent ? 1000000 : new_duration + compensateDuration,
                 pskl.getValue(),
                 this.getID(),
                 this.getTeamNo(),
@@ -1036,14 +1036,14 @@ namespace Tornelia.Questland.Battle.BattleSimulator
             }
             foreach (PassiveSkill pskl in attacker.triggered_skills)
             {
-                string inc_cnr = "+";
+                string sign = "+";
                 // Skills aimed at others are logged with a minus sign, skills on the attacker with
                 // a plus sign.
                 if (pskl.getEffect() == PassiveSkillEffect.prolong_wait || PassiveSkillEffectComparer.isOtherSingleTarget(pskl.getEffect()) || PassiveSkillEffectComparer.isOtherAoeTarget(pskl.getEffect()))
                 {
-                    inc_cnr = "-";
+                    sign = "-";
                 }
-                data_list.Add(inc_cnr + "passive=" + pskl.getId() + "," + pskl.getEffect() + "," + pskl.getFighterId() + "," + pskl.getValue() + "," + pskl.getDuration());
+                data_list.Add(sign + "passive=" + pskl.getId() + "," + pskl.getEffect() + "," + pskl.getFighterId() + "," + pskl.getValue() + "," + pskl.getDuration());
 
             }
             // Skip this when the fighter acts on itself, so its own triggered skills are not
@@ -1091,7 +1091,7 @@ namespace Tornelia.Questland.Battle.BattleSimulator
             ++this.turnsCnt;
 
             ++this.bossPoints;
-            List<string> dataReadonly = new List<string>();
+            List<string> logData = new List<string>();
             foreach (PassiveSkill pskl in this.passive_skills) //enable preparative passive skill buffs
             {
                 int parTurns = pskl.getTriggerParam();
@@ -1110,7 +1110,7 @@ namespace Tornelia.Questland.Battle.BattleSimulator
                         // The extra turn makes up for decreaseBuffsDuration below, which runs in
                         // this same call and would otherwise take a turn off the new buff at once.
                         this.putBuff(pskl, 1);
-                        dataReadonly.Add("passive=" + pskl.getId() + "," + pskl.getEffect() + "," + pskl.getFighterId() + "," + pskl.getValue() + "," + pskl.getDuration());
+                        logData.Add("passive=" + pskl.getId() + "," + pskl.getEffect() + "," + pskl.getFighterId() + "," + pskl.getValue() + "," + pskl.getDuration());
                     }
                 }
             }
@@ -1120,14 +1120,14 @@ namespace Tornelia.Questland.Battle.BattleSimulator
             {
                 long healed_hp = GMath.Round(this.hp0 * (heal_percents / 100.0));
                 this.addHP(healed_hp);
-                dataReadonly.Add("heal=" + healed_hp);
+                logData.Add("heal=" + healed_hp);
             }
 
             int heal_val = this.getPassiveModifier(PassiveSkillEffect.heal_val);
             if (heal_val > 0)
             {
                 this.addHP(heal_val);
-                dataReadonly.Add("heal=" + heal_val);
+                logData.Add("heal=" + heal_val);
             }
             if (this.ifalive_minion == MinionModifier.heal_by)
             {
@@ -1135,7 +1135,7 @@ namespace Tornelia.Questland.Battle.BattleSimulator
                 {
                     int heal_val_minion = this.ifalive_minion_param;
                     this.addHP(heal_val_minion);
-                    dataReadonly.Add("heal=" + heal_val_minion);
+                    logData.Add("heal=" + heal_val_minion);
                 }
             }
 
@@ -1144,13 +1144,13 @@ namespace Tornelia.Questland.Battle.BattleSimulator
             List<string> log = new List<string>();
             log.Add("\"W\"");
             log.Add(this.toShortDataArray());
-            if (dataReadonly.Count > 0)
+            if (logData.Count > 0)
             {
-                for (int i = 0; i < dataReadonly.Count; i++)
+                for (int i = 0; i < logData.Count; i++)
                 {
-                    dataReadonly[i] = (i == 0 ? "[" : "") + "\"" + dataReadonly[i] + "\"" + (i == dataReadonly.Count - 1 ? "]" : "");
+                    logData[i] = (i == 0 ? "[" : "") + "\"" + logData[i] + "\"" + (i == logData.Count - 1 ? "]" : "");
                 }
-                log.AddRange(dataReadonly);
+                log.AddRange(logData);
             }
             this.battle.addClientLog(log);
         }
