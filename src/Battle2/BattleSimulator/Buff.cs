@@ -14,7 +14,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
         readonly int srcFighterTeam;
         readonly bool b_isBossChallengeBuf;
 
-        public Buff(int passive_skill_id, PassiveSkillEffect effect, int duration, int value, int srcFighterId, int srcFighterTeam, bool isGlobal)
+        public Buff(int passive_skill_id, PassiveSkillEffect effect, int duration, int value, int srcFighterId, int srcFighterTeam, bool isBossChallengeBuf)
         {
             this.passiveSkillId = passive_skill_id;
             this.effect = effect;
@@ -22,7 +22,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
             this.value = value;
             this.srcFighterId = srcFighterId;
             this.srcFighterTeam = srcFighterTeam;
-            this.b_isBossChallengeBuf = isGlobal;
+            this.b_isBossChallengeBuf = isBossChallengeBuf;
         }
 
         public int getValue()

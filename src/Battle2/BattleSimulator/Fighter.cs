@@ -139,9 +139,9 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
 			// they are not stacked twice.
 			buffs.Clear ();
 
-			int i = 0;
+			int passive_skill_id = 0;
 
-			initMissingParams (battle, team_no, ref i);
+			initMissingParams (battle, team_no, ref passive_skill_id);
 
 			foreach(var kvp in active_skills) {
 				kvp.Value.resetCooldown ();
@@ -244,10 +244,10 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
                                 buf2[buff.getEffect()] = new Buff(buf2[buff.getEffect()].getPassiveSkillId(), buff.getEffect(),
                                     Math.Max(buff.getDuration(), buf2[buff.getEffect()].getDuration()),
                                     buff.getValue() + buf2[buff.getEffect()].getValue(),
-                                    0, 0, isGlobal: true);
+                                    0, 0, isBossChallengeBuf: true);
                             else
                                 buf2[buff.getEffect()] = new Buff(buff.getPassiveSkillId(), buff.getEffect(), buff.getDuration(),
-                                    buff.getValue(), 0, 0, isGlobal: true);
+                                    buff.getValue(), 0, 0, isBossChallengeBuf: true);
 
                             continue;
                         }
@@ -531,7 +531,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
 		public int getHpp ()
 		{
 			// Rounded up, so any hp above zero gives at least 1%: 1 hp out of 1000 gives 1.
-			return GMath.Ceil ( (double)hp / (double)hp0 * 100 );
+			return GMath.Ceil ( (double)hp / hp0 * 100 );
 		}
 
 
@@ -697,7 +697,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
 
 		public int getHppForHp(long hp)
 		{
-			return GMath.Ceil ( (double)hp / (double)hp0 * 100 );
+			return GMath.Ceil ( (double)hp / hp0 * 100 );
 		}
 
 		public void addNewBuff (PassiveSkillEffect effect, int duration, int value)
@@ -748,15 +748,15 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
 		{
 			foreach (PassiveSkill p_skill in passive_skills) {
 				// A zero parameter matches every skill with this trigger, whatever its threshold.
-				int triggerHpp = triggerParam > 0 ? p_skill.getTriggerParam () : 0;
-				if (p_skill.getTrigger () == trigger && triggerHpp == triggerParam) {
+				int skill_trigger_param = triggerParam > 0 ? p_skill.getTriggerParam () : 0;
+				if (p_skill.getTrigger () == trigger && skill_trigger_param == triggerParam) {
 					unsetBuff (p_skill.getId ());
 				}
 			}
 		}
 
 
-		private void putBuff (PassiveSkill pskl, int compenstateDuration = 0)
+		private void putBuff (PassiveSkill pskl, int compensateDuration = 0)
 		{
 			if (pskl.getEffect () == PassiveSkillEffect.revive_once_with_hp_per) {
 				return;
@@ -781,7 +781,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
 
 			// Persistent triggers get a duration of 1000000 turns. The buff is keyed by passive
 			// skill id, so triggering the skill again replaces it instead of stacking.
-			var buff = new Buff (pskl.getId (), pskl.getEffect (), isPersistent ? 1000000 : duration + compenstateDuration, pskl.getValue (),
+			var buff = new Buff (pskl.getId (), pskl.getEffect (), isPersistent ? 1000000 : duration + compensateDuration, pskl.getValue (),
 				                 getID (), getTeamNo (), false);
 			buffs [pskl.getId ()] = buff;
 
@@ -798,12 +798,12 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
 		{
 			foreach (PassiveSkill p_skill in source.passive_skills) {
 
-				int triggerHpp = triggerParam > 0 ? p_skill.getTriggerParam () : 0;
+				int skill_trigger_param = triggerParam > 0 ? p_skill.getTriggerParam () : 0;
 
 				// Chance is rolled separately for each matching skill. A non-zero triggerParam
 				// also requires an exact threshold match.
 				if (trigger == p_skill.getTrigger () &&
-					triggerParam == triggerHpp &&
+					triggerParam == skill_trigger_param &&
 					source.getBattle ().crossRandchancePercent (p_skill.getChance ()) ) {
 					// Single-target effects go on the target; every other effect goes on the
 					// source with the duration compensation.
@@ -819,15 +819,15 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
 
 		public int getPassiveModifier (PassiveSkillEffect effect)
 		{
-			int order = 0;
+			int sum_value = 0;
 			foreach (var kvp in buffs)
 			{
 				var buff = kvp.Value;
 				if (buff.getEffect().Equals(effect)) {
-					order += buff.getValue();
+					sum_value += buff.getValue();
 				}
 			}
-			return order;
+			return sum_value;
 		}
 
 		public void decreaseBuffsDuration()
@@ -921,7 +921,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
 
 			bool was_immunity = false;
 			bool was_melee_to_fireball = false;
-			bool was_melee_to_3wind = false;
+			bool was_melee_to_magic = false;
 
 			if (skl == null) {
 				if (attacker.ifalive_minion == MinionModifier.fireball_melee && attacker.hasAliveMinions()) {
@@ -931,7 +931,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
 				else if(attacker.ai == FighterAI.mob_boss_battle_event_mage)
 				{
 					skl_result = ActiveSkillEffect.magic_hit(attacker, this, attacker.getDamage(), BattleTarget.Enum.enemy);
-					was_melee_to_3wind = true;
+					was_melee_to_magic = true;
 				}else {
 					skl_result = ActiveSkillEffect.melee_hit (attacker, this, attacker.getDamage ());
 				}
@@ -1005,16 +1005,16 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
 				}
 			}
 
-			List<string> dataBuff = new List<string>();
-			dataBuff.Add("\"A\"");
+			List<string> actionData = new List<string>();
+			actionData.Add("\"A\"");
 			// The attacker is written before the target. Each snapshot clears that fighter's
 			// pending changed fields.
-			dataBuff.Add(attacker.toShortDataArray());
-			dataBuff.Add(this.toShortDataArray());
+			actionData.Add(attacker.toShortDataArray());
+			actionData.Add(this.toShortDataArray());
 
 			var eventLog = new List<string>();
 
-			if (was_melee_to_3wind) {
+			if (was_melee_to_magic) {
 				// хак для привязки к событию боссфайта.
 				eventLog.Add ("+skl=1");
 			} else {
@@ -1095,9 +1095,9 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
 				eventLog[i] = (i==0 ? "[": "") + '"'+eventLog[i]+'"' + (i == eventLog.Count-1 ? "]" : "");
 			}
 
-			dataBuff.AddRange (eventLog);
+			actionData.AddRange (eventLog);
 
-			getBattle().addClientLog(dataBuff);
+			getBattle().addClientLog(actionData);
 
 			// Both lists are cleared so triggers are not logged again on the next attack.
 			triggered_skills.Clear ();
