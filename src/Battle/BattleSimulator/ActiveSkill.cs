@@ -314,12 +314,11 @@ namespace Tornelia.Questland.Battle.BattleSimulator
                                  attacker.getPassiveModifier(
                                    PassiveSkillEffect.melee_crit_chance_per));
 
-      long dmg = value;
-      long damage_no_defence = dmg;
+      long damage_no_defence = value;
 
       // Defence is taken off first, then percent reductions, then the clamp at zero, then attacker
       // bonuses. Example: 100 damage, 30 defence and 20% reduction give 56.
-      long hit_for = GMath.Round(dmg - defender.getDefence());
+      long hit_for = GMath.Round(value - defender.getDefence());
 
       int red_per = 0;
       red_per += defender.getPassiveModifier(PassiveSkillEffect.red_all_per);
@@ -373,8 +372,8 @@ namespace Tornelia.Questland.Battle.BattleSimulator
                                    was_crit,
                                    was_dodge,
                                    0,
-                                   default(bool),
-                                   default(long));
+                                   false,
+                                   0);
     }
 
     public static ActiveSkillResult magic_hit(
@@ -436,11 +435,11 @@ namespace Tornelia.Questland.Battle.BattleSimulator
       return new ActiveSkillResult(damage_no_defence,
                                    defender.getMagic(),
                                    dmg,
-                                   default(bool),
-                                   default(bool),
-                                   default(int),
-                                   default(bool),
-                                   default(long));
+                                   false,
+                                   false,
+                                   0,
+                                   false,
+                                   0);
     }
 
     public static ActiveSkillResult heal(Fighter caster,
@@ -454,7 +453,7 @@ namespace Tornelia.Questland.Battle.BattleSimulator
         battle.storeSeed();
 
       // Example: a value of 100 with a 25% active-skill bonus heals 125.
-      long value1 =
+      long heal_value =
         GMath.Round(value *
                     (1.0 +
                      caster.getPassiveModifier(
@@ -464,10 +463,10 @@ namespace Tornelia.Questland.Battle.BattleSimulator
       if (simulationOnly)
         battle.restoreSeed();
       else
-        friend.addHP(value1);
+        friend.addHP(heal_value);
 
       // A heal reports negative hp_taken, so callers negate it to get HP gained.
-      return new ActiveSkillResult(0, 0, -value1, false, false, 0, false, 0);
+      return new ActiveSkillResult(0, 0, -heal_value, false, false, 0, false, 0);
     }
 
     public static ActiveSkillResult stun(Fighter defender, int value, bool simulationOnly = false)
@@ -484,12 +483,12 @@ namespace Tornelia.Questland.Battle.BattleSimulator
     }
 
     public static ActiveSkillResult leach_heal_per(Fighter attacker,
-                                                    Fighter defeder,
+                                                    Fighter defender,
                                                     long damage,
                                                     int perHeal,
                                                     bool simulationOnly = false)
     {
-      ActiveSkillResult asr = melee_hit(attacker, defeder, damage, simulationOnly);
+      ActiveSkillResult asr = melee_hit(attacker, defender, damage, simulationOnly);
       // Example: 80 HP taken at 25% heals the attacker 20.
       long leachHeal = GMath.Round(asr.hp_taken * perHeal / 100.0);
       if (!simulationOnly)
