@@ -38,7 +38,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
 
             long full_damage = value;
             // Example: 100 damage against 30 defence leaves 70 before the percent modifiers.
-            int hp_taken = GMath.Round((double)full_damage - defender.getDefence());
+            int hp_taken = GMath.Round(full_damage - defender.getDefence());
             
 
             int defenderPercentDefencePassiveValue = 0;
@@ -46,7 +46,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
             defenderPercentDefencePassiveValue += defender.getPassiveModifier(PassiveSkillEffect.red_melee_per);
             // Example: 70 with 20 percent reduction rounds to 56.
             if (defenderPercentDefencePassiveValue != 0)
-                hp_taken = (int)GMath.Round((1 - defenderPercentDefencePassiveValue / 100.0) * hp_taken);
+                hp_taken = GMath.Round((1 - defenderPercentDefencePassiveValue / 100.0) * hp_taken);
 
             // The clamp comes after the reduction, so negative damage is not inverted into
             // healing.
@@ -59,16 +59,16 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
             // Bonuses use Floor, reductions use Round. Example: 56 with a 10 percent bonus gives
             // floor(61.6), which is 61.
             if (attackPercentIncreasePassiveValue != 0)
-                hp_taken = (int)GMath.Floor((1 + attackPercentIncreasePassiveValue / 100.0) * hp_taken);
+                hp_taken = GMath.Floor((1 + attackPercentIncreasePassiveValue / 100.0) * hp_taken);
 
 
             if (was_crit)
             {
-                hp_taken = (int)GMath.Floor(hp_taken * attacker.getCritValue());
+                hp_taken = GMath.Floor(hp_taken * attacker.getCritValue());
 
                 int critDefencePassiveValue = defender.getPassiveModifier(PassiveSkillEffect.red_melee_crit_hit_per);
                 if (critDefencePassiveValue != 0)
-                    hp_taken = (int)GMath.Round((1 - critDefencePassiveValue / 100.0) * hp_taken);
+                    hp_taken = GMath.Round((1 - critDefencePassiveValue / 100.0) * hp_taken);
             }
 
             // A dodge is rolled even after a crit and zeroes everything. The ticket multiplier
@@ -83,10 +83,10 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
 
             double ticketMult = attacker.getTicketMultiplier();
             if (ticketMult > 1)
-                hp_taken = (int)GMath.Floor(hp_taken * ticketMult);
+                hp_taken = GMath.Floor(hp_taken * ticketMult);
 
             if (attacker.Hacks != null)
-                hp_taken = (int)GMath.Floor(attacker.Hacks.Power.Modify(hp_taken));
+                hp_taken = GMath.Floor(attacker.Hacks.Power.Modify(hp_taken));
 
             // The seed is restored only after all rolls, so crit and dodge in a probe use the same
             // random values the real hit will draw next.
@@ -128,7 +128,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
             defenderPercentDefencePassiveValue += defender.getPassiveModifier(PassiveSkillEffect.red_all_per);
             defenderPercentDefencePassiveValue += defender.getPassiveModifier(PassiveSkillEffect.red_magic_per);
             if (defenderPercentDefencePassiveValue != 0)
-                hp_taken = (int)GMath.Round((1 - defenderPercentDefencePassiveValue / 100.0) * hp_taken);
+                hp_taken = GMath.Round((1 - defenderPercentDefencePassiveValue / 100.0) * hp_taken);
             if (hp_taken < 0)
                 hp_taken = 0;
 
@@ -139,14 +139,14 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
             attackPercentIncreasePassiveValue += attacker.getPassiveModifier(PassiveSkillEffect.hit_all_per);
             attackPercentIncreasePassiveValue += attacker.getPassiveModifier(PassiveSkillEffect.hit_magic_per);
             if (attackPercentIncreasePassiveValue != 0)
-                hp_taken = (int)GMath.Round((1 + attackPercentIncreasePassiveValue / 100.0) * hp_taken);
+                hp_taken = GMath.Round((1 + attackPercentIncreasePassiveValue / 100.0) * hp_taken);
 
             double ticketMult = attacker.getTicketMultiplier();
             if (ticketMult > 1)
-                hp_taken = (int)GMath.Floor(hp_taken * ticketMult);
+                hp_taken = GMath.Floor(hp_taken * ticketMult);
 
             if (attacker.Hacks != null)
-                hp_taken = (int)GMath.Floor(attacker.Hacks.Power.Modify(hp_taken));
+                hp_taken = GMath.Floor(attacker.Hacks.Power.Modify(hp_taken));
 
             if (simulationOnly)
                 battle.restoreSeed();
@@ -172,7 +172,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
             value = GMath.Round(value * (1 + caster.getPassiveModifier(PassiveSkillEffect.active_skills_value_per) / 100.0));
 
             if (caster.Hacks != null)
-                value = (int)GMath.Floor(caster.Hacks.Power.Modify(value));
+                value = GMath.Floor(caster.Hacks.Power.Modify(value));
 
             if (simulationOnly)
                 battle.restoreSeed();
@@ -203,9 +203,9 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
         /// The heal is the given percent of HP actually taken, so a dodge heals nothing. A simulated
         /// hit changes neither fighter.
         /// </summary>
-        public static ActiveSkillResult leach_heal_per(Fighter attacker, Fighter defeder, long damage, int perHeal, bool simulationOnly = false)
+        public static ActiveSkillResult leach_heal_per(Fighter attacker, Fighter defender, long damage, int perHeal, bool simulationOnly = false)
         {
-            ActiveSkillResult hitResult = melee_hit(attacker, defeder, damage, simulationOnly);
+            ActiveSkillResult hitResult = melee_hit(attacker, defender, damage, simulationOnly);
             // Example: 61 taken at 30 percent heals round(18.3), which is 18.
             long leachHeal = GMath.Round(hitResult.hp_taken * perHeal / 100.0);
             if (!simulationOnly)
