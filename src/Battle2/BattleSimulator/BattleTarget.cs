@@ -39,14 +39,14 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
 
                 case Enum.enemy:
                 case Enum.all_enemies:
-                    Fighter prefferedTarget = null;
+                    Fighter first = null;
                     foreach (Fighter f in other_team)
                     {
                         if (only_alive && f.isDead())
                             continue;
 
-                        if (prefferedTarget == null)
-                            prefferedTarget = f;
+                        if (first == null)
+                            first = f;
 
                         if (target == Enum.all_enemies)
                             result.Add(f);
@@ -56,8 +56,8 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
                     }
                     // A single-enemy skill without a matching forced position falls back to the
                     // first eligible enemy in list order.
-                    if (result.Count == 0 && prefferedTarget != null)
-                        result.Add(prefferedTarget);
+                    if (result.Count == 0 && first != null)
+                        result.Add(first);
 
                     break;
 
@@ -89,7 +89,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
 
                 case Enum.friend_lowhpp:
                     int lowestHpp = 0;
-                    Fighter lowestHP = null;
+                    Fighter lowest = null;
                     foreach (Fighter f in my_team)
                     {
                         if (only_alive && f.isDead())
@@ -99,16 +99,16 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
                         if (f == me)
                             continue;
 
-                        if (lowestHP == null || f.getHpp() < lowestHpp)
+                        if (lowest == null || f.getHpp() < lowestHpp)
                         {
-                            lowestHP = f;
+                            lowest = f;
                             lowestHpp = f.getHpp();
                         }
                     }
                     // A friend already at full health gets no target, so an unneeded heal is
                     // skipped.
-                    if (lowestHP != null && lowestHP.getHpp() < 100)
-                        result.Add(lowestHP);
+                    if (lowest != null && lowest.getHpp() < 100)
+                        result.Add(lowest);
                     break;
             }
             return result;
